@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Volo.Abp;
 using Volo.Abp.Modularity;
 
 namespace Oblalix.Shared.PermissionManagement;
