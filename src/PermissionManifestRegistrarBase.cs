@@ -11,6 +11,7 @@ namespace Oblalix.Shared.PermissionManagement;
 /// <summary>
 /// 权限清单注册器基类，提供权限收集与发布的通用实现。
 /// </summary>
+[ExposeServices(typeof(PermissionManifestRegistrarBase), IncludeSelf = true)]
 public abstract class PermissionManifestRegistrarBase : ITransientDependency
 {
     private readonly IPermissionDefinitionManager _permissionDefinitionManager;
