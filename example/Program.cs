@@ -26,7 +26,7 @@ using (var scope = app.ServiceProvider.CreateScope())
 using (var scope = app.ServiceProvider.CreateScope())
 {
     var db = scope.ServiceProvider.GetRequiredService<IPermissionManagementDbContext>();
-    foreach (var grant in await db.PermissionGrants.Where(g => g.ProviderKey == userId).ToListAsync())
+    foreach (var grant in await db.PermissionGrants.Where(g => g.ProviderKey == userId).OrderBy(g => g.Name).ToListAsync())
     {
         Console.WriteLine($"Grant {grant.Name} to {grant.ProviderName}:{grant.ProviderKey}");
     }
