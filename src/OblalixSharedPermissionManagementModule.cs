@@ -85,7 +85,7 @@ public class OblalixSharedPermissionManagementModule : AbpModule
                     default:
                         // Catches any enum value without a case here; Unknown is already rejected
                         // by options validation.
-                        throw new InvalidOperationException($"无法识别的配置项 {"Database:Type"}：{db.Type}。");
+                        throw new InvalidOperationException($"无法识别的配置项 Database:Type：{db.Type}。");
                 }
             });
         });
